@@ -22,7 +22,7 @@ namespace TopolinkUI
         public void SetDefaultXAMLValues()
         {
             ComboBoxReadAtoms.SelectedItem = Settings.ReadAtoms;
-            UpDownScoreCut.DefaultValue  = Settings.ScoreCut;
+            UpDownScoreCut.Value = Settings.ScoreCut;
             CheckBoxExtensivePrint.IsChecked = Settings.ExtensivePrint;
             CheckBoxPrintNotFoundXL.IsChecked = Settings.PrintNotFoundXL;
             CheckBoxPrintAllFound.IsChecked = Settings.PrintAllFound;
