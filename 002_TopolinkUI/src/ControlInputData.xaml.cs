@@ -66,6 +66,7 @@ namespace TopolinkUI
         }
         public void SetXamlValues()
         {
+            TextBoxInputPDB.Text = Input.PdbFile?.FullName ?? "";
             CheckBoxPrintLinks.IsChecked = Input.Settings.PrintLinks;
             ComboBoxXLCompute.SelectedItem = Input.Settings.XLtoCompute;
             CheckBoxInterChain.IsChecked = Input.Settings.OnlyInterchain;

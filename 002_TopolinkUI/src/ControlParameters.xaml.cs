@@ -39,6 +39,8 @@ namespace TopolinkUI
             UpDownNBest.Value = Settings.NBest;
             UpDownMaxFunc.Value = Settings.MaxFunc;
             UpDownMaxCG.Value = Settings.MaxCG;
+            CheckBoxRandom.IsChecked = Settings.RandomSeed == "random";
+            UpDownSeedNumber.Value = int.TryParse(Settings.RandomSeed, out int seed) ? seed : (int?)null;
         }
         private void ButtonApplyParameters_Click(object sender, RoutedEventArgs e)
         {
@@ -66,6 +68,7 @@ namespace TopolinkUI
             Settings.NBest = UpDownNBest.Value.Value;
             Settings.MaxFunc = UpDownMaxFunc.Value.Value;
             Settings.MaxCG = UpDownMaxCG.Value.Value;
+            Settings.RandomSeed = CheckBoxRandom.IsChecked.Value ? "random" : UpDownSeedNumber.Value.Value.ToString();
         }
 
         private void CheckBoxRandom_Unchecked(object sender, RoutedEventArgs e)

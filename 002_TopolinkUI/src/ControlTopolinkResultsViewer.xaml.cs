@@ -98,6 +98,9 @@ namespace TopolinkUI
 
         private void ListBoxItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            // Opens the link's PDB file with the input PDB, as "Run PyMol" does for the checked links.
+            var crossLink = (ObservedCrossLink)((ListBoxItem)sender).Content;
+            TryRunningPyMol(new List<FileInfo> { new FileInfo(crossLink.Output.PDBFilePath), Input.PdbFile });
         }
 
         private void ButtonRunPymol_Click(object sender, RoutedEventArgs e)

@@ -1,11 +1,11 @@
 /*
  * Sets up the main window: it forces a dot decimal separator, builds an empty project and loads
  * the default reagent library, and every later project change passes through UpdateCurrentProject
- * into the input control. Before the external program runs, the input control's values are copied
- * into the project, the project must have a save directory (a save is forced if it has none), and
- * the user may be asked to confirm. The program's output then goes through error display and into
- * a separate results window. Menu handlers create, load and save projects through SaveManager and
- * open modal editors for parameters and reagents.
+ * into the input control. Before the external program runs, a valid PDB file must be chosen, the
+ * input control's values are copied into the project, the project must have a save directory (a
+ * save is forced if it has none), and the user may be asked to confirm. The program's output then
+ * goes through error display and into a separate results window. Menu handlers create, load and
+ * save projects through SaveManager and open modal editors for parameters and reagents.
  */
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
@@ -120,6 +120,8 @@ namespace TopolinkUI
 
         private void ButtonRunTopolink_Click(object sender, RoutedEventArgs e)
         {
+            // Stops when no valid PDB file is chosen.
+            if (!ControlInputData.CheckIfInputsAreValid()) return;
             // Stops when the input control rejects the values entered in it.
             if (!ControlInputData.UpdateInputPackageValues()) return;
             // The process writes into the save directory, so an unsaved project must be saved
@@ -378,6 +380,8 @@ namespace TopolinkUI
             // pressed.
             window.Closing += controlLibrary.Window_Closing;
             window.ShowDialog();
+            // On Cancel the editor's list is the saved copy, so the library takes it back either way.
+            ReagentManager.CurrentLibrary.Reagents = controlLibrary.ReagentList;
 
             // The input control reloads its reagents only when the editor was closed with OK.
             if (controlLibrary.IsOkPressed)

@@ -27,7 +27,7 @@ namespace TopolinkUI
 
         internal string ToJson()
         {
-            return "";
+            return JsonConvert.SerializeObject(this);
         }
 
         internal void SaveSettings()

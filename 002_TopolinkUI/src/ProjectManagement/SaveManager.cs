@@ -110,7 +110,7 @@ namespace TopolinkUI.ProjectManagement
                 // A missing file gives a null package rather than an error, so a loaded project
                 // may lack input or output.
                 inputPackage = inputFile.Exists ? InputParser.ParseFromFile(inputFile.FullName) : null;
-                outputPackage = outputFile.Exists ? OutputParser.Parse(outputFile.FullName) : null;
+                outputPackage = outputFile.Exists ? OutputParser.ParseFromFile(outputFile.FullName) : null;
             }
             catch(Exception e)
             {

@@ -23,6 +23,8 @@ namespace TopolinkUI.ReagentsManagement
                     continue;
 
                 ReagentCrossLinker newReagent = ReagentParser.Parse(reagentFile.FullName);
+                if (!ReagentManager.HandleEmptyNameProperty(newReagent, reagentFile))
+                    continue;
 
                 ReagentCrossLinker repeat = Reagents.Find(a => a.Name == newReagent.Name);
                 if (repeat != null)

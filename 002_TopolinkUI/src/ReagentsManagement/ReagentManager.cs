@@ -32,7 +32,7 @@ namespace TopolinkUI.ReagentsManagement
             File.WriteAllText(Path.Combine(dinfo.FullName, System.Text.RegularExpressions.Regex.Replace(reagent.Name, @"([\/:*?""<>|])", "_") + ".linktype"), ReagentParser.UnParse(reagent));
         }
 
-        private static bool HandleEmptyNameProperty(ReagentCrossLinker reagent, FileInfo file)
+        internal static bool HandleEmptyNameProperty(ReagentCrossLinker reagent, FileInfo file)
         {
             // if reagent has no name, ask the user for one and rewrite the file
             if (string.IsNullOrWhiteSpace(reagent.Name))
