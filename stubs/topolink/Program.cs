@@ -50,15 +50,12 @@ namespace TopolinkStandIn
         public string Record;
     }
 
-    class Res
+    /// <summary>A residue of the structure, with its atoms.</summary>
+    class Res : ResidueRef
     {
-        public string Type;
-        public string Chain;
-        public int Number;
         public List<Atom> Atoms = new List<Atom>();
 
         public Atom Find(string name) => Atoms.Find(a => a.Name == name);
-        public override string ToString() => $"{Type} {Chain} {Number}";
     }
 
     class LinkTypeLine
@@ -378,7 +375,8 @@ namespace TopolinkStandIn
         {
             bool InLink(Res r) => exp.Observed.Any(o => Same(o[0], r) || Same(o[1], r)) || exp.DeadEnds.Any(d => Same(d, r));
             bool Reactive(Res r) => exp.LinkTypes.Any(lt => lt.Side1[0] == r.Type || lt.Side2[0] == r.Type);
-            int inLink = (InLink(p.R1) ? 1 : 0) + (InLink(p.R2) ? 1 : 0);
+            bool inLink1 = InLink(p.R1), inLink2 = InLink(p.R2);
+            int inLink = (inLink1 ? 1 : 0) + (inLink2 ? 1 : 0);
             int reactive = (Reactive(p.R1) ? 1 : 0) + (Reactive(p.R2) ? 1 : 0);
 
             return string.Format(Inv,
@@ -386,7 +384,7 @@ namespace TopolinkStandIn
                 p.R1.Type, p.R1.Chain, p.R1.Number, p.A1.Name, p.R2.Type, p.R2.Chain, p.R2.Number, p.A2.Name,
                 p.Distance, p.Observed ? "YES" : "NO", 0.0, p.LinkType.MaxDist,
                 p.Found ? "OK: FOUND" : "BAD: EUCL", inLink, reactive,
-                InLink(p.R1) ? "Y" : "N", InLink(p.R2) ? "Y" : "N");
+                inLink1 ? "Y" : "N", inLink2 ? "Y" : "N");
         }
 
         static void WriteLinkPdbs(IEnumerable<Pair> found, string dir)
