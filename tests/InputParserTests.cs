@@ -88,7 +88,7 @@ namespace Topolink.Tests
             s.PrintLinks = true;
             s.XLtoCompute = "all";
             s.OnlyInterchain = true;
-            s.ScoreCut = 3;
+            s.ScoreCut = 1.5f;
             s.PGood = 0.65f;
             s.PBad = 0.02f;
             s.VDWRad = 2.5f;

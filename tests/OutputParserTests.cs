@@ -59,6 +59,9 @@ namespace Topolink.Tests
             OutputFinalResults f = output.FinalResults;
             Assert.Equal(new[] { "1", "4", "3", "1", "1", "1", "1", "-4.961845", "0.007" },
                 new[] { f.Result0, f.Result1, f.Result2, f.Result3, f.Result4, f.Result5, f.Result6, f.Result7, f.Result8 });
+
+            // A later output with only an ERROR block keeps none of these statistics.
+            Assert.Null(OutputParser.Parse("ERROR: Could not read the PDB file.\n").StatisticsAsText);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TopolinkWrapper.Input;
@@ -44,7 +45,8 @@ namespace TopolinkUI
         }
         private void ButtonApplyParameters_Click(object sender, RoutedEventArgs e)
         {
-            CheckIfInputsAreValid();
+            if (!CheckIfInputsAreValid())
+                return;
             UpdateSettingsParameters();
             Window.GetWindow(this).Close();
         }
@@ -82,9 +84,19 @@ namespace TopolinkUI
 
             UpDownSeedNumber.IsEnabled = false;
         }
-        private void CheckIfInputsAreValid()
+        private bool CheckIfInputsAreValid()
         {
-            return;
+            double?[] doubleValues = { UpDownScoreCut.Value, UpDownPGood.Value, UpDownPBad.Value, UpDownVdwRad.Value,
+                UpDownDBond.Value, UpDownKBond.Value, UpDownKPath.Value, UpDownKvdw.Value };
+            int?[] intValues = { UpDownNTrial.Value, UpDownNBest.Value, UpDownMaxFunc.Value, UpDownMaxCG.Value,
+                CheckBoxRandom.IsChecked.Value ? 0 : UpDownSeedNumber.Value };
+            if (doubleValues.Contains(null) || intValues.Contains(null))
+            {
+                MessageBox.Show("Parameter value missing!" +
+                    "\n Please fill in every parameter value before proceeding.");
+                return false;
+            }
+            return true;
         }
     }
 }

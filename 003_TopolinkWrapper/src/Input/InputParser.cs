@@ -288,7 +288,7 @@ namespace TopolinkWrapper.Input
                                 .Replace("<LINKDIR>", @"linkdir " + "\"" + linkDir + "\"")
                                 .Replace("<XLTOCOMPUTE>", "compute " + settings.XLtoCompute)
                                 .Replace("<ONLYINTERCHAIN>", settings.OnlyInterchain ? "interchain" : "")
-                                .Replace("<SCORECUT>", string.Format("scorecut {0}.d0", settings.ScoreCut))
+                                .Replace("<SCORECUT>", string.Format("scorecut {0:0.0###}d0", settings.ScoreCut))
                                 .Replace("<CROSSLINKEXPERIMENTS>", ExperimentsToText(experiments))
                                 .Replace("<PGOOD>", string.Format("pgood {0}", Math.Round(settings.PGood, 2)))
                                 .Replace("<PBAD>", string.Format("pbad {0}", Math.Round(settings.PBad, 2)))

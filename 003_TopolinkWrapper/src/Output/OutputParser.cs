@@ -31,7 +31,8 @@ namespace TopolinkWrapper.Output
             {
                 FullText = output
             };
-            
+            statisticsFullText = null;
+
             Queue<string> lines = new Queue<string>(output.Split('\n'));
             string line = null;
 
