@@ -86,11 +86,11 @@ namespace TopolinkUI
         }
         private bool CheckIfInputsAreValid()
         {
-            double?[] doubleValues = { UpDownScoreCut.Value, UpDownPGood.Value, UpDownPBad.Value, UpDownVdwRad.Value,
-                UpDownDBond.Value, UpDownKBond.Value, UpDownKPath.Value, UpDownKvdw.Value };
-            int?[] intValues = { UpDownNTrial.Value, UpDownNBest.Value, UpDownMaxFunc.Value, UpDownMaxCG.Value,
-                CheckBoxRandom.IsChecked.Value ? 0 : UpDownSeedNumber.Value };
-            if (doubleValues.Contains(null) || intValues.Contains(null))
+            // An empty field's null Value boxes to null; the seed counts only when random is unchecked.
+            object[] values = { UpDownScoreCut.Value, UpDownPGood.Value, UpDownPBad.Value, UpDownVdwRad.Value,
+                UpDownDBond.Value, UpDownKBond.Value, UpDownKPath.Value, UpDownKvdw.Value, UpDownNTrial.Value,
+                UpDownNBest.Value, UpDownMaxFunc.Value, UpDownMaxCG.Value, CheckBoxRandom.IsChecked.Value ? 0 : UpDownSeedNumber.Value };
+            if (values.Contains(null))
             {
                 MessageBox.Show("Parameter value missing!" +
                     "\n Please fill in every parameter value before proceeding.");
