@@ -234,14 +234,19 @@ namespace TopolinkUI
 
             Residue r1 = null, r2 = null;
             int rn1;
-            if (int.TryParse(TextObservedResidueNumber1.Text, out rn1) || !String.IsNullOrWhiteSpace(ComboObservedResidue1.Text))
+            if (int.TryParse(TextObservedResidueNumber1.Text, out rn1) && !String.IsNullOrWhiteSpace(ComboObservedResidue1.Text))
             {
                 r1 = new Residue() { ResType = ComboObservedResidue1.Text, Chain = ComboObservedChain1.Text, ResidueNumber = rn1 };
             }
             int rn2;
-            if (ComboObservedOrDeadEnd.SelectedIndex != 1 && (int.TryParse(TextObservedResidueNumber2.Text, out rn2) || !String.IsNullOrWhiteSpace(ComboObservedResidue2.Text)))
+            if (ComboObservedOrDeadEnd.SelectedIndex != 1 && (int.TryParse(TextObservedResidueNumber2.Text, out rn2) && !String.IsNullOrWhiteSpace(ComboObservedResidue2.Text)))
             {
                 r2 = new Residue() { ResType = ComboObservedResidue2.Text, Chain = ComboObservedChain2.Text, ResidueNumber = rn2 };
+            }
+            if (r1 == null)
+            {
+                MessageBox.Show("Please fill in the residue type and number.");
+                return;
             }
 
             Experiment.ObservedCrossLinks.Add(new ObservedCrossLink() { Residue1 = r1, Residue2 = r2, IsDeadEnd = !(r1 != null && r2 != null) }); 
@@ -308,6 +313,8 @@ namespace TopolinkUI
             {
                 RemoveSelectedObservedCrossLinks();
             }
+            else
+                return;
             e.Handled = true;
         }
         #endregion

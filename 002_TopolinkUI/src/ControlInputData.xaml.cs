@@ -152,7 +152,7 @@ namespace TopolinkUI
         /// <param name="e"></param>
         private void ButtonAddExperiment_Click(object sender, RoutedEventArgs e)
         {
-            if (CheckIfExperimentNameExists())
+            if (CheckIfExperimentNameExists(TextExperimentName.Text.Trim()))
             {
                 MessageBox.Show("An experiment with this name already exists.");
                 return;
@@ -192,9 +192,15 @@ namespace TopolinkUI
 
             TextBox textBox = (TextBox)e.Source;
             TabItem tab = (TabItem)textBox.Parent;
-            Input.Experiments.Find(a => a.Name.Equals(previousExperimentTabItemHeader)).Name = textBox.Text;
+            string newName = textBox.Text.Trim();
+            if (newName == "" || (newName != previousExperimentTabItemHeader && CheckIfExperimentNameExists(newName)))
+            {
+                MessageBox.Show("The experiment name is empty or already exists.");
+                return;
+            }
+            Input.Experiments.Find(a => a.Name.Equals(previousExperimentTabItemHeader)).Name = newName;
 
-            tab.Header = BuildTabHeader(textBox.Text);
+            tab.Header = BuildTabHeader(newName);
             isRenaming = false;
             previousExperimentTabItemHeader = null;
             Keyboard.ClearFocus();
@@ -282,7 +288,7 @@ namespace TopolinkUI
             if (string.IsNullOrWhiteSpace(TextBoxInputPDB.Text))
                 return false;
             FileInfo pdbFile = new FileInfo(TextBoxInputPDB.Text);
-            if (!pdbFile.Exists || !pdbFile.Extension.Equals(".pdb"))
+            if (!pdbFile.Exists || !pdbFile.Extension.Equals(".pdb", StringComparison.OrdinalIgnoreCase))
                 return false;
             return true;
         }

@@ -80,7 +80,7 @@ namespace TopolinkUI
 
             foreach (var r in ReagentList)
             {
-                string reagentFileName = Regex.Replace(r.Name, @"([\/:*?""<>|])", "_"); // make safe for filename
+                string reagentFileName = Regex.Replace(r.Name, @"([\\/:*?""<>|])", "_"); // make safe for filename
 
                 if (directory.GetFiles().ToList().Exists(a => a.Name == reagentFileName+ ".linktype"))
                 {

@@ -107,7 +107,8 @@ namespace TopolinkUI
         {
             var pdbs = new List<FileInfo>();
             var problemCrossLinks = Output.CrossLinks.Where(a => a.Output.IsPDBSelected && !File.Exists(a.Output.PDBFilePath)).ToList();
-            Output.CrossLinks.RemoveAll(a => problemCrossLinks.Contains(a));
+            var crossLinks = Output.CrossLinks.ToList();
+            crossLinks.RemoveAll(a => problemCrossLinks.Contains(a));
             if (problemCrossLinks.Count > 0)
             {
                 var problemCrossLinksString = problemCrossLinks.Select(a => "RES1: " + a.Residue1.ResType + a.Residue1.ResidueNumber + "\nRES2: " + a.Residue2.ResType + a.Residue2.ResidueNumber + "\nExpected Path: " + ((String.IsNullOrWhiteSpace(a.Output.PDBFilePath)) ? "None" : a.Output.PDBFilePath));
@@ -118,11 +119,11 @@ namespace TopolinkUI
             
             if (CheckBoxObserved.IsChecked == true)
             {
-                pdbs.AddRange(Output.CrossLinks.Where(a => a.Output.IsPDBSelected && a.Output.IsConsistent && a.Output.Observed.Contains("YES")).Select(a => new FileInfo(a.Output.PDBFilePath)).ToList());
+                pdbs.AddRange(crossLinks.Where(a => a.Output.IsPDBSelected && a.Output.IsConsistent && a.Output.Observed.Contains("YES")).Select(a => new FileInfo(a.Output.PDBFilePath)).ToList());
             }
             if (CheckBoxNonObserved.IsChecked == true)
             {
-                pdbs.AddRange(Output.CrossLinks.Where(a => a.Output.IsPDBSelected && a.Output.IsConsistent && a.Output.Observed.Contains("NO")).Select(a => new FileInfo(a.Output.PDBFilePath)).ToList());
+                pdbs.AddRange(crossLinks.Where(a => a.Output.IsPDBSelected && a.Output.IsConsistent && a.Output.Observed.Contains("NO")).Select(a => new FileInfo(a.Output.PDBFilePath)).ToList());
             }
             if (pdbs.Count==0)
             {

@@ -29,7 +29,7 @@ namespace TopolinkUI.ReagentsManagement
 
         internal static void SaveReagentFile(DirectoryInfo dinfo, ReagentCrossLinker reagent)
         {
-            File.WriteAllText(Path.Combine(dinfo.FullName, System.Text.RegularExpressions.Regex.Replace(reagent.Name, @"([\/:*?""<>|])", "_") + ".linktype"), ReagentParser.UnParse(reagent));
+            File.WriteAllText(Path.Combine(dinfo.FullName, System.Text.RegularExpressions.Regex.Replace(reagent.Name, @"([\\/:*?""<>|])", "_") + ".linktype"), ReagentParser.UnParse(reagent));
         }
 
         internal static bool HandleEmptyNameProperty(ReagentCrossLinker reagent, FileInfo file)
@@ -75,7 +75,7 @@ namespace TopolinkUI.ReagentsManagement
                     return false;
             }
 
-            return true;
+            return !string.IsNullOrWhiteSpace(newName);
         }
     }
 }
