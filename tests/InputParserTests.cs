@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TopolinkWrapper;
@@ -109,8 +110,25 @@ namespace Topolink.Tests
             s.SearchLimitType = "fixed";
             s.SearchLimitDistance = 9;
 
-            InputPackage read = InputParser.ParseFromFile(WriteTemp(written.ToTextFile()));
+            // Written and read on a locale with a decimal comma, the numbers keep TopoLink's decimal point.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            InputPackage read;
+            string text;
+            try
+            {
+                CultureInfo.CurrentCulture = comma;
+                text = written.ToTextFile();
+                read = InputParser.ParseFromFile(WriteTemp(text));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
+            Assert.Contains("pgood 0.65", text);
             Assert.Equal(Describe(s), Describe(read.Settings));
             Assert.Equal(2, read.Experiments.Count);
             Assert.Equal("Empty", read.Experiments[1].Name);

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Threading.Tasks;
 using TopolinkWrapper.Output;
 using Xunit;
 
@@ -62,6 +64,11 @@ namespace Topolink.Tests
 
             // A later output with only an ERROR block keeps none of these statistics.
             Assert.Null(OutputParser.Parse("ERROR: Could not read the PDB file.\n").StatisticsAsText);
+
+            // Outputs parsed at the same time keep their own statistics text.
+            string[] texts = { text, text.Replace("DSS", "BS3") };
+            string[] expected = texts.Select(t => OutputParser.Parse(t).StatisticsAsText).ToArray();
+            Parallel.For(0, 20000, i => Assert.Equal(expected[i % 2], OutputParser.Parse(texts[i % 2]).StatisticsAsText));
         }
 
         [Fact]
@@ -84,6 +91,13 @@ namespace Topolink.Tests
             Assert.Equal(new[] { "6", "2", "0.5", "0.9" }, new[] { f.Result0, f.Result1, f.Result2, f.Result3 });
             Assert.Null(f.Result4);
             Assert.Empty(output.CrossLinks);
+
+            // A block of 15 values, one short of the full form, is read in the short form.
+            string fifteen = "RESULTS:\nExperiment: BS3\n" + string.Concat(Enumerable.Range(1, 14).Select(i => $"  Value {i}: {i}\n")) +
+                "  ----------\nFINAL RESULTS:\nRESULT0: 6 : a\nRESULT1: 2 : b\nRESULT2: 0.5 : c\nRESULT3: 0.9 : d\n";
+            s = Assert.Single(OutputParser.Parse(fifteen).Statistics);
+            Assert.Equal("5", s.MissingLinks);
+            Assert.Null(s.ObservedLinks);
         }
     }
 }

@@ -63,6 +63,27 @@ namespace Topolink.Tests
         }
 
         [Fact]
+        public void RunTopolinkProcess_KeepsAPdbFileThatLiesInTheRunFolder()
+        {
+            string runFolder = TestFiles.NewFolder();
+            FileInfo pdb = TestFiles.WritePdb(runFolder, "protein.pdb");
+            var input = new InputPackage { PdbFile = pdb };
+
+            // TopoLink cannot start: a file that is no program.
+            var failing = new TopolinkProcess(input, runFolder) { TopoLinkExePath = pdb.FullName };
+            Assert.ThrowsAny<SystemException>(() => failing.RunTopolinkProcess());
+            Assert.True(File.Exists(pdb.FullName));
+
+            // The same process runs again on it, after a run that copied a PDB file from elsewhere.
+            var other = new InputPackage { PdbFile = TestFiles.WritePdb(TestFiles.NewFolder(), "other.pdb") };
+            var process = new TopolinkProcess(other, runFolder) { TopoLinkExePath = StandIn };
+            process.RunTopolinkProcess();
+            other.PdbFile = pdb;
+            process.RunTopolinkProcess();
+            Assert.True(File.Exists(pdb.FullName));
+        }
+
+        [Fact]
         public void RunTopolinkProcess_MissingExecutable_ThrowsFileNotFound()
         {
             var input = new InputPackage { PdbFile = TestFiles.WritePdb(TestFiles.NewFolder(), "protein.pdb") };

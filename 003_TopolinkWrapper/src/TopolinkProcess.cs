@@ -136,6 +136,7 @@ namespace TopolinkWrapper
             input.LinkDir = LinkDirectoryPath ?? "";
 
             initialInputPDBFile = input.PdbFile;
+            DeleteTempPDBAfterRunning = false;
             input.PdbFile = SetupTempPDBFile(input.PdbFile.FullName);
 
             SetupInputFile(InputFilePath, input.ToTextFile());
@@ -185,7 +186,7 @@ namespace TopolinkWrapper
             }
             catch (SystemException e)
             {
-                if (input.PdbFile != initialInputPDBFile)
+                if (input.PdbFile.FullName != initialInputPDBFile.FullName)
                 {
                     input.PdbFile.Delete();
                     input.PdbFile = initialInputPDBFile;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -20,6 +21,7 @@ namespace TopolinkWrapper.Input
                 StreamReader stream = new StreamReader(path);
                 string line = "";
 
+                using (stream)
                 while ((line = stream.ReadLine()) != null && !line.StartsWith("exit"))
                 {
                     if (string.IsNullOrWhiteSpace(line) || line[0].Equals('#'))
@@ -62,7 +64,7 @@ namespace TopolinkWrapper.Input
 
                         case string em when line.StartsWith("scorecut"):
                             em = ClearFortranComment(em);
-                            result.Settings.ScoreCut = float.Parse(em.Substring(8).Trim().Replace("d", ""));
+                            result.Settings.ScoreCut = float.Parse(em.Substring(8).Trim().Replace("d", ""), CultureInfo.InvariantCulture);
                             break;
 
                         case string em when line.StartsWith("experiment"):
@@ -71,16 +73,16 @@ namespace TopolinkWrapper.Input
 
                         case string em when line.StartsWith("pgood"):
                             em = ClearFortranComment(em);
-                            result.Settings.PGood = float.Parse(em.Substring(5).Trim());
+                            result.Settings.PGood = float.Parse(em.Substring(5).Trim(), CultureInfo.InvariantCulture);
                             break;
                         case string em when line.StartsWith("pbad"):
                             em = ClearFortranComment(em);
-                            result.Settings.PBad = float.Parse(em.Substring(4).Trim());
+                            result.Settings.PBad = float.Parse(em.Substring(4).Trim(), CultureInfo.InvariantCulture);
                             break;
 
                         case string em when line.StartsWith("vdwrad"):
                             em = ClearFortranComment(em);
-                            result.Settings.VDWRad = float.Parse(em.Substring(6).Trim());
+                            result.Settings.VDWRad = float.Parse(em.Substring(6).Trim(), CultureInfo.InvariantCulture);
                             break;
 
                         case string em when line.StartsWith("print "):
@@ -111,20 +113,20 @@ namespace TopolinkWrapper.Input
 
                         case string em when line.StartsWith("dbond"):
                             em = ClearFortranComment(em);
-                            result.Settings.DBond = float.Parse(em.Substring(5).Trim());
+                            result.Settings.DBond = float.Parse(em.Substring(5).Trim(), CultureInfo.InvariantCulture);
                             break;
 
                         case string em when line.StartsWith("kbond"):
                             em = ClearFortranComment(em);
-                            result.Settings.KBond = float.Parse(em.Substring(5).Trim());
+                            result.Settings.KBond = float.Parse(em.Substring(5).Trim(), CultureInfo.InvariantCulture);
                             break;
                         case string em when line.StartsWith("kpath"):
                             em = ClearFortranComment(em);
-                            result.Settings.KPath = float.Parse(em.Substring(5).Trim());
+                            result.Settings.KPath = float.Parse(em.Substring(5).Trim(), CultureInfo.InvariantCulture);
                             break;
                         case string em when line.StartsWith("kvdw"):
                             em = ClearFortranComment(em);
-                            result.Settings.KVDW = float.Parse(em.Substring(4).Trim());
+                            result.Settings.KVDW = float.Parse(em.Substring(4).Trim(), CultureInfo.InvariantCulture);
                             break;
 
                         case string em when line.StartsWith("ntrial"):
@@ -183,14 +185,14 @@ namespace TopolinkWrapper.Input
             applySearchLimit = true;
             var matches = nonWhiteSpacePattern.Matches(line);
             searchLimitType = matches[1].Value;
-            Single.TryParse(matches[2].Value, out searchLimitDistance);
+            Single.TryParse(matches[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out searchLimitDistance);
         }
 
         public static LinkType ParseLinkTypeLine(string l)
         {
             var matches = nonWhiteSpacePattern.Matches(l);
 
-            return new LinkType { ResType1 = matches[1].Value, Chain1 = matches[2].Value, ResNum1 = matches[3].Value, AtomType1 = matches[4].Value, ResType2 = matches[5].Value, Chain2 = matches[6].Value, ResNum2 = matches[7].Value, AtomType2 = matches[8].Value, MaxDist = float.Parse(matches[9].Value), Notes = String.Join(" ", matches.OfType<Match>().ToList().Skip(11)) };
+            return new LinkType { ResType1 = matches[1].Value, Chain1 = matches[2].Value, ResNum1 = matches[3].Value, AtomType1 = matches[4].Value, ResType2 = matches[5].Value, Chain2 = matches[6].Value, ResNum2 = matches[7].Value, AtomType2 = matches[8].Value, MaxDist = float.Parse(matches[9].Value, CultureInfo.InvariantCulture), Notes = String.Join(" ", matches.OfType<Match>().ToList().Skip(11)) };
 
 
         }
@@ -265,7 +267,7 @@ namespace TopolinkWrapper.Input
 
             if (val.StartsWith("."))
             {
-                return new FileInfo(directory + "\\" + val.Trim(new char[] { ' ', '.', '/' }));
+                return new FileInfo(Path.Combine(directory, val));
             }
             else
             {
@@ -288,26 +290,26 @@ namespace TopolinkWrapper.Input
                                 .Replace("<LINKDIR>", @"linkdir " + "\"" + linkDir + "\"")
                                 .Replace("<XLTOCOMPUTE>", "compute " + settings.XLtoCompute)
                                 .Replace("<ONLYINTERCHAIN>", settings.OnlyInterchain ? "interchain" : "")
-                                .Replace("<SCORECUT>", string.Format("scorecut {0:0.0###}d0", settings.ScoreCut))
+                                .Replace("<SCORECUT>", string.Format(CultureInfo.InvariantCulture, "scorecut {0:0.0###}d0", settings.ScoreCut))
                                 .Replace("<CROSSLINKEXPERIMENTS>", ExperimentsToText(experiments))
-                                .Replace("<PGOOD>", string.Format("pgood {0}", Math.Round(settings.PGood, 2)))
-                                .Replace("<PBAD>", string.Format("pbad {0}", Math.Round(settings.PBad, 2)))
-                                .Replace("<VDWRAD>", string.Format("vdwrad {0}", settings.VDWRad))
+                                .Replace("<PGOOD>", string.Format(CultureInfo.InvariantCulture, "pgood {0}", Math.Round(settings.PGood, 2)))
+                                .Replace("<PBAD>", string.Format(CultureInfo.InvariantCulture, "pbad {0}", Math.Round(settings.PBad, 2)))
+                                .Replace("<VDWRAD>", string.Format(CultureInfo.InvariantCulture, "vdwrad {0}", settings.VDWRad))
                                 .Replace("<PRINT>", "print " + (settings.ExtensivePrint ? "1" : "0"))
                                 .Replace("<PRINTNOTFOUND>", "printnotfound " + (settings.PrintNotFoundXL ? "yes" : "no"))
                                 .Replace("<PRINTALLFOUND>", "printallfound " + (settings.PrintAllFound ? "yes" : "no"))
                                 .Replace("<PRINTPDBNOTFOUND>", "printPDBnotfound " + (settings.PrintPDBNotFound ? "yes" : "no"))
                                 .Replace("<QUITGOOD>", "quitgood " + (settings.QuitGood ? "yes" : "no"))
-                                .Replace("<DBOND>", string.Format("dbond {0}", settings.DBond))
-                                .Replace("<KBOND>", string.Format("kbond {0}", settings.KBond))
-                                .Replace("<KPATH>", string.Format("kpath {0}", settings.KPath))
-                                .Replace("<KVDW>", string.Format("kvdw {0}", settings.KVDW))
+                                .Replace("<DBOND>", string.Format(CultureInfo.InvariantCulture, "dbond {0}", settings.DBond))
+                                .Replace("<KBOND>", string.Format(CultureInfo.InvariantCulture, "kbond {0}", settings.KBond))
+                                .Replace("<KPATH>", string.Format(CultureInfo.InvariantCulture, "kpath {0}", settings.KPath))
+                                .Replace("<KVDW>", string.Format(CultureInfo.InvariantCulture, "kvdw {0}", settings.KVDW))
                                 .Replace("<NTRIAL>", string.Format("ntrial {0}", settings.NTrial))
                                 .Replace("<NBEST>", string.Format("nbest {0}", settings.NBest))
                                 .Replace("<MAXFUNC>", string.Format("maxfunc {0}", settings.MaxFunc))
                                 .Replace("<MAXCG>", string.Format("maxcg {0}", settings.MaxCG))
                                 .Replace("<RANDOMSEED>", "seed " + settings.RandomSeed)
-                                .Replace("<SEARCH_LIMIT>", string.Format("search_limit {0} {1}", settings.SearchLimitType, settings.SearchLimitDistance)).ToString();
+                                .Replace("<SEARCH_LIMIT>", string.Format(CultureInfo.InvariantCulture, "search_limit {0} {1}", settings.SearchLimitType, settings.SearchLimitDistance)).ToString();
             
             return resultString;
         }
@@ -323,7 +325,7 @@ namespace TopolinkWrapper.Input
                 result.AppendLine("  #        ResType  Chain  ResNum   AtomType    ResType  Chain  ResNum   AtomType  MaxDist ");
                 foreach (LinkType l in exp.Reagent.LinkTypes)
                 {
-                    result.AppendLine($"  linktype   {l.ResType1}     {l.Chain1}     {l.ResNum1}      {l.AtomType1}          {l.ResType2}     {l.Chain2}     {l.ResNum2}       {l.AtomType2}        {l.MaxDist}");
+                    result.AppendLine($"  linktype   {l.ResType1}     {l.Chain1}     {l.ResNum1}      {l.AtomType1}          {l.ResType2}     {l.Chain2}     {l.ResNum2}       {l.AtomType2}        {l.MaxDist.ToString(CultureInfo.InvariantCulture)}");
                 }
 
                 result.AppendLine();

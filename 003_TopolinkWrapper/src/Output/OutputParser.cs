@@ -10,6 +10,8 @@ namespace TopolinkWrapper.Output
     {
         private static Regex nonWhiteSpacePattern = new Regex(@"\S+");
 
+        // One buffer a thread, so that outputs parsed at the same time keep their own statistics text.
+        [ThreadStatic]
         private static string statisticsFullText = null;
 
         public static OutputPackage ParseFromFile(string path)
@@ -42,7 +44,7 @@ namespace TopolinkWrapper.Output
                 {
 
                     case string a when line.Trim().StartsWith("ERROR:"):
-                        package.Errors.Add(ParseError(a, lines));
+                        package.Errors.Insert(package.Errors.Count, ParseError(a, lines, package.Errors));
                         break;
                     case string a when line.Trim().Equals("RESULTS:"):
                         statisticsFullText = line + "\n";
@@ -63,7 +65,9 @@ namespace TopolinkWrapper.Output
             return package;
         }
 
-        private static TopolinkError ParseError(string l, Queue<string> queue)
+        // An error line that follows directly is parsed into errors too; each error is inserted at
+        // the count taken before it was parsed, so that the errors keep the order of the output.
+        private static TopolinkError ParseError(string l, Queue<string> queue, List<TopolinkError> errors)
         {
             List<string> content = new List<string>();
             string message = l.Trim().Replace("ERROR: ", "");
@@ -74,7 +78,7 @@ namespace TopolinkWrapper.Output
                     break;
                 else if (l.StartsWith("ERROR: "))
                 {
-                    ParseError(l, queue);
+                    errors.Insert(errors.Count, ParseError(l, queue, errors));
                     break;
                 }
                 else
@@ -126,7 +130,7 @@ namespace TopolinkWrapper.Output
             var statistics = new List<OutputStatistics>();
             List<string> temp = null;
             string current = null;
-            while (!queue.Peek().Contains("FINAL RESULTS:"))
+            while (queue.Count != 0 && !queue.Peek().Contains("FINAL RESULTS:"))
             {
                 current = queue.Dequeue();
                 statisticsFullText = statisticsFullText + "\n" + current;
@@ -140,7 +144,7 @@ namespace TopolinkWrapper.Output
                 {
                     if (temp != null)
                     {
-                        if (temp.Count >= 15)
+                        if (temp.Count >= 16)
                         {
                             statistics.Add(new OutputStatistics
                             {
