@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Text.RegularExpressions;
 using TopolinkWrapper;
 
 namespace TopolinkUI
@@ -80,7 +79,7 @@ namespace TopolinkUI
 
             foreach (var r in ReagentList)
             {
-                string reagentFileName = Regex.Replace(r.Name, @"([\\/:*?""<>|])", "_"); // make safe for filename
+                string reagentFileName = ReagentsManagement.ReagentManager.SafeFileName(r.Name);
 
                 if (directory.GetFiles().ToList().Exists(a => a.Name == reagentFileName+ ".linktype"))
                 {

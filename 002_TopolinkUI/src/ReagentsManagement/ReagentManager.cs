@@ -27,9 +27,15 @@ namespace TopolinkUI.ReagentsManagement
             return new ReagentLibrary(ReagentsDirectoryPath);
         }
 
+        // The reagent's name made safe for a file name
+        internal static string SafeFileName(string reagentName)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(reagentName, @"([\\/:*?""<>|])", "_");
+        }
+
         internal static void SaveReagentFile(DirectoryInfo dinfo, ReagentCrossLinker reagent)
         {
-            File.WriteAllText(Path.Combine(dinfo.FullName, System.Text.RegularExpressions.Regex.Replace(reagent.Name, @"([\\/:*?""<>|])", "_") + ".linktype"), ReagentParser.UnParse(reagent));
+            File.WriteAllText(Path.Combine(dinfo.FullName, SafeFileName(reagent.Name) + ".linktype"), ReagentParser.UnParse(reagent));
         }
 
         internal static bool HandleEmptyNameProperty(ReagentCrossLinker reagent, FileInfo file)
