@@ -271,7 +271,7 @@ namespace TopolinkUI
         {
             if (name == "")
                 name = TextExperimentName.Text;
-            return Input.Experiments.Exists(TabItem => String.Equals(TabItem.Name, name));
+            return Input.Experiments.Exists(experiment => String.Equals(experiment.Name, name));
         }
         public bool CheckIfInputsAreValid()
         {

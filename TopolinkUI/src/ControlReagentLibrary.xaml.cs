@@ -242,9 +242,9 @@ namespace TopolinkUI
         {
             MenuItem mi = (MenuItem)e.Source;
             ContextMenu cm = (ContextMenu)mi.Parent;
-            DataGridRow lbi = (DataGridRow)cm.PlacementTarget;
+            DataGridRow row = (DataGridRow)cm.PlacementTarget;
 
-            LinkType type = (LinkType)lbi.Item;
+            LinkType type = (LinkType)row.Item;
 
             ReagentCrossLinker rcl = ListBoxReagents.SelectedItem as ReagentCrossLinker;
 

@@ -112,8 +112,8 @@ namespace TopolinkUI
             if (problemCrossLinks.Count > 0)
             {
                 var problemCrossLinksString = problemCrossLinks.Select(a => "RES1: " + a.Residue1.ResType + a.Residue1.ResidueNumber + "\nRES2: " + a.Residue2.ResType + a.Residue2.ResidueNumber + "\nExpected Path: " + ((String.IsNullOrWhiteSpace(a.Output.PDBFilePath)) ? "None" : a.Output.PDBFilePath));
-                var a2 = MessageBox.Show("The following crosslinks are checked but no .pdb file was found: \n\n" + String.Join("\n\n", problemCrossLinksString) + "\n\n Run without these pdbs?", "PDB not found error", MessageBoxButton.YesNo);
-                if (a2 != MessageBoxResult.Yes)
+                var answer = MessageBox.Show("The following crosslinks are checked but no .pdb file was found: \n\n" + String.Join("\n\n", problemCrossLinksString) + "\n\n Run without these pdbs?", "PDB not found error", MessageBoxButton.YesNo);
+                if (answer != MessageBoxResult.Yes)
                     return;
             }
             

@@ -323,7 +323,7 @@ namespace TopolinkUI
             }
         }
 
-        private void MenuItemLoadOutputFile(object sender, RoutedEventArgs e)
+        private void MenuItemLoadOutputFile_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog fileDialog = new OpenFileDialog();
             fileDialog.Filter = "Text File (.txt)|*.txt|All files (*.*)|*.*";

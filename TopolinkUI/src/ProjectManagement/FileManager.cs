@@ -88,9 +88,9 @@ namespace TopolinkUI.ProjectManagement
                 document.XmlResolver = null;
                 document.Load(fileName);
 
-                string serialziedObject = document.OuterXml;
+                string serializedObject = document.OuterXml;
 
-                using (StringReader reader = new StringReader(serialziedObject))
+                using (StringReader reader = new StringReader(serializedObject))
                 {
 
                     Type outType = typeof(T);

@@ -19,7 +19,7 @@ namespace TopolinkUI.ReagentsManagement
             string r =
                 $"Name: {xl.Name}\n" +
                 headerText + "\n" +
-                string.Join("\n", xl.LinkTypes.Select(a => v(a))) + "\n" +
+                string.Join("\n", xl.LinkTypes.Select(a => UnParseLinkType(a))) + "\n" +
                 "Description: " + xl.Description;
             return r;
         }
@@ -67,7 +67,7 @@ namespace TopolinkUI.ReagentsManagement
             return lts;
         }
 
-        internal static string v(LinkType lt)
+        internal static string UnParseLinkType(LinkType lt)
         {
             return
                 $"linktype   {lt.ResType1}     {lt.Chain1}     {lt.ResNum1}      {lt.AtomType1}          {lt.ResType2}     {lt.Chain2}     {lt.ResNum2}       {lt.AtomType2}        {lt.MaxDist}    #Note: {lt.Notes}";
