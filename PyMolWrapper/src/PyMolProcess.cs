@@ -46,8 +46,6 @@ namespace PyMolWrapper
                     //Surround each input with quotes.
                     "\"" + a.FullName + "\""));
 
-            string argCommands = commands;
-
             var psi = new ProcessStartInfo()
             {
                 WorkingDirectory = RunFolder,
@@ -58,7 +56,7 @@ namespace PyMolWrapper
                 WindowStyle = ProcessWindowStyle.Normal,
 
 
-                Arguments = argJoinedFileNames + " " + argCommands
+                Arguments = argJoinedFileNames + " " + commands
             };
 
             Process proc = Process.Start(psi);

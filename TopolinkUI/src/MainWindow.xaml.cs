@@ -168,7 +168,7 @@ namespace TopolinkUI
             // returns, so a newly chosen executable path is kept once a run completes.
             TopolinkProcess topolinkProcess = new TopolinkProcess(Project.Input, Project.SaveDirectory.FullName)
             {
-                LinkDirectoryName = "OutputPDBs",
+                LinkDirectoryName = SaveManager.defaultLinkDirFolderName,
                 TopoLinkExePath = TopoSharpSettings.Instance.TopolinkPath
             };
 

@@ -51,7 +51,7 @@ namespace TopolinkWrapper
                 {
                     File.Copy(path, newPDBFilePath);
                 }
-                catch (IOException e)
+                catch (IOException)
                 {
                     newPDBFilePath = Path.Combine(RunFolder,
                         Path.GetFileNameWithoutExtension(newPDBFilePath) + Guid.NewGuid() + " (2).pdb");
@@ -162,8 +162,7 @@ namespace TopolinkWrapper
                     System.Threading.Thread.Sleep(100);
                     if (!p.HasExited)
                     {
-                        IntPtr ptr = p.MainWindowHandle;
-                        Console.Write(ptr);
+                        Console.Write(p.MainWindowHandle);
 
                         MoveWindow(p.MainWindowHandle, 0, 0, 1200, 500, true);
                         p.WaitForExit();
@@ -178,7 +177,7 @@ namespace TopolinkWrapper
 
                     string str = File.ReadAllText(OutputFilePath);
 
-                    OutputPackage package = TopolinkWrapper.Output.OutputParser.Parse(str);
+                    OutputPackage package = OutputParser.Parse(str);
                     if (input.Settings.PrintLinks)
                         package.UpdatePDBOutputPaths(Path.Combine(RunFolder, LinkDirectoryName));
                     return package;
